@@ -1371,7 +1371,7 @@ namespace SELREREX.Web.UI.WebControls
                                 //if there is no page, we cannot create the postback, which is ok for pages that dont have owner
                                 if (owner.Page != null)
                                 {
-                                    href = owner.Page.ClientScript.GetPostBackClientHyperlink(owner,
+                                    href = owner.GetPostBackClientHyperlink(owner,
                                                                                               "t" + 
                                                                                               InternalValuePath,
                                                                                               true);
@@ -1392,7 +1392,7 @@ namespace SELREREX.Web.UI.WebControls
                         //if there is no page, we cannot create the postback, which is ok for pages that dont have owner
                         if (owner.Page != null)
                         {
-                            href = owner.Page.ClientScript.GetPostBackClientHyperlink(owner,
+                            href = owner.GetPostBackClientHyperlink(owner,
                                                                                       "t" + InternalValuePath, true);
                         }
                         writer.AddAttribute(HtmlTextWriterAttribute.Href, href);
@@ -1452,7 +1452,7 @@ namespace SELREREX.Web.UI.WebControls
                         //if there is no page, we cannot create the postback, which is ok for pages that dont have owner
                         if (owner.Page != null)
                         {
-                            href = owner.Page.ClientScript.GetPostBackClientHyperlink(owner,
+                            href = owner.GetPostBackClientHyperlink(owner,
                                                                                       "t" + 
                                                                                       InternalValuePath,
                                                                                       true);
@@ -1472,7 +1472,7 @@ namespace SELREREX.Web.UI.WebControls
                 attribs.Add(HtmlTextWriterAttribute.Href);
                 if (owner.Page != null)
                 {
-                    string href = owner.Page.ClientScript.GetPostBackClientHyperlink(owner, 
+                    string href = owner.GetPostBackClientHyperlink(owner, 
                                                                                      "s" + 
                                                                                      InternalValuePath,
                                                                                      true);
