@@ -146,9 +146,9 @@ namespace SELREREX.Web.UI.WebControls
 			Stack<TreeGridNode> stack = new Stack<TreeGridNode>();
 			while (stack.Count > 0 || currentNode != null) {
 				if (currentNode != null) {
-					if (node.Row != null && node.Owner != null) {
-						node.Owner.RemoveRow(node.Row);
-						node.SetRow(null);
+					if (currentNode.Row != null && currentNode.Owner != null) {
+						currentNode.Owner.RemoveRow(currentNode.Row);
+						currentNode.SetRow(null);
 					}
 
 					foreach (TreeGridNode childNode in currentNode.ChildNodes) {
