@@ -73,11 +73,14 @@ namespace SELREREX.Web.UI.WebControls.Tests
     {
         private static readonly HttpClient client = new HttpClient();
 
+        private readonly string url;
+
         public string Html { get; private set; }
 
-        public DemoPage()
+        public DemoPage(string url = DemoSite.Url)
         {
-            Html = client.GetStringAsync(DemoSite.Url).Result;
+            this.url = url;
+            Html = client.GetStringAsync(url).Result;
         }
 
         /// <summary>The form fields of the page, as the browser would post them.</summary>
@@ -102,7 +105,7 @@ namespace SELREREX.Web.UI.WebControls.Tests
             fields = fields ?? Fields();
             fields["__EVENTTARGET"] = target;
             fields["__EVENTARGUMENT"] = argument;
-            HttpResponseMessage response = client.PostAsync(DemoSite.Url, new FormUrlEncodedContent(fields)).Result;
+            HttpResponseMessage response = client.PostAsync(url, new FormUrlEncodedContent(fields)).Result;
             Html = response.Content.ReadAsStringAsync().Result;
             Assert.True(response.IsSuccessStatusCode, Html);
         }
