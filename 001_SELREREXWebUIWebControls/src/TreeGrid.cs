@@ -587,10 +587,15 @@ namespace SELREREX.Web.UI.WebControls
             editingNode = node;
         }
 
+        /// <summary>
+        /// Raises NodePopulate once for the node; the node then renders as an ordinary parent,
+        /// since a populate-on-demand node must be empty when rendered.
+        /// </summary>
         internal void PopulateNode(TreeGridNode node)
         {
             RaiseNodeEvent(EventNodePopulate, node);
             node.Populated = true;
+            node.PopulateOnDemand = false;
         }
 
         /// <summary>

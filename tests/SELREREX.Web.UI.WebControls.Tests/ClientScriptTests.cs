@@ -13,5 +13,11 @@ namespace SELREREX.Web.UI.WebControls.Tests
         {
             Browser.Run("expand-collapse.js");
         }
+
+        [Fact]
+        public void PopulateOnDemandRunsThroughAClientCallbackAndTheNodesStayForThePostback()
+        {
+            Browser.Run("populate.js");
+        }
     }
 }
