@@ -39,4 +39,9 @@ run(async ({ page, requests }) => {
   await page.waitForFunction(() => TreeGrid_Data.selectedTd !== 'TreeGrid_td2' && document.querySelectorAll('div.' + TreeGrid_Data.selectedClass.split(' ').pop()).length === 1);
   check(await row(page, '31').locator('div.' + selected.split(' ').pop()).count() === 1, 'value_3 selected');
   check(await row(page, '21').locator('div.' + selected.split(' ').pop()).count() === 0, 'value_2 no longer');
+  // A nested node's link carries a path with '\\' in it.
+  await Promise.all([page.waitForResponse((r) => r.request().method() === 'POST'),
+    row(page, '1b1').locator('a[id^="TreeGrid_img"]').click()]);
+  await page.waitForTimeout(500);
+  check(await row(page, '1b1').locator('div.' + selected.split(' ').pop()).count() === 1, 'value_12 selected');
 });
