@@ -14,7 +14,7 @@ nohup fastcgi-mono-server4 --applications=/:"$top/002_SELREREXWebUITreeGridDemo"
 echo $! > demo/run/fastcgi.pid
 nginx -p "$top/demo/" -c "$top/demo/nginx.conf" > demo/run/nginx.log 2>&1
 for i in $(seq 1 60); do
-    if curl -s -o /dev/null http://127.0.0.1:8080/Default.aspx; then break; fi
+    if curl -sf -o /dev/null http://127.0.0.1:8080/Default.aspx; then break; fi
     sleep 1
 done
 echo "TreeGrid demo: http://127.0.0.1:8080/Default.aspx"
