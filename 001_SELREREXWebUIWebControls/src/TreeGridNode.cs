@@ -438,9 +438,9 @@ namespace SELREREX.Web.UI.WebControls
                         }
                         else
                         {
-                            // A collapse is raised only when the previous value was already false
-                            // and there are children.
-                            if (expanded != null && !expanded.Value && ChildNodes.Count > 0
+                            // A collapse is raised only when the node was expanded before and
+                            // has children.
+                            if (expanded != null && expanded.Value && ChildNodes.Count > 0
                                     && owner != null)
                             {
                                 owner.RaiseTreeNodeCollapsed(this);

@@ -82,6 +82,22 @@ namespace SELREREX.Web.UI.WebControls.Tests
         }
 
         [Fact]
+        public void CollapsingAnExpandedNodeRaisesTreeNodeCollapsedOnce()
+        {
+            string demo = Path.Combine(DemoSite.Root, "002_SELREREXWebUITreeGridDemo");
+            File.WriteAllText(Path.Combine(demo, "CollapsedHandler.aspx"), File.ReadAllText(Path.Combine(demo, "Default.aspx"))
+                .Replace("<!DOCTYPE html>", "<script runat=\"server\">void Collapsed(object s, SELREREX.Web.UI.WebControls.TreeGridNodeEventArgs e) { LblHint.Text += \"collapsed:\" + e.Node.Value; }</script>")
+                .Replace("ShowLines=\"true\"", "ShowLines=\"true\" OnTreeNodeCollapsed=\"Collapsed\""));
+            DemoPage page = new DemoPage("http://127.0.0.1:8080/CollapsedHandler.aspx");
+            page.PostBack("TreeGrid", "tvalue_1");
+            Assert.True(page.Shown("1a1"));
+            Assert.DoesNotContain("collapsed:", page.Html);
+            page.PostBack("TreeGrid", "tvalue_1");
+            Assert.False(page.Shown("1a1"));
+            Assert.Contains("<span id=\"LblHint\">collapsed:value_1</span>", page.Html);
+        }
+
+        [Fact]
         public void AnArgumentThatThePageDidNotRenderIsRefused()
         {
             DemoPage page = new DemoPage(NoScriptUrl);
