@@ -26,8 +26,10 @@ async function openDemo() {
   return { browser, page, errors, requests };
 }
 
-// The visible data rows' first cell texts, in table order.
+// The visible data rows' first cell texts, in table order. A clicked javascript: link runs in a
+// task of its own after click() returns, so the rows are read a moment later.
 async function visibleRows(page) {
+  await page.waitForTimeout(100);
   return page.$$eval('#TreeGrid tr[id]', (rows) => rows
     .filter((r) => r.style.display !== 'none')
     .map((r) => r.cells[0].innerText.trim()));
