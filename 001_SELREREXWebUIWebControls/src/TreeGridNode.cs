@@ -1555,7 +1555,7 @@ namespace SELREREX.Web.UI.WebControls
 
             if (ToolTip.Length > 0)
             {
-                writer.WriteAttribute("title", ToolTip);
+                writer.WriteAttribute("title", ToolTip, true);
             }
             // Only the first enabled node rendered gets the owner's access key. The owner flag
             // stops it being repeated on later rows.

@@ -1,3 +1,4 @@
+using System.IO;
 using System.Text.RegularExpressions;
 using Xunit;
 
@@ -34,6 +35,16 @@ namespace SELREREX.Web.UI.WebControls.Tests
             // The demo's NodeDataBound handler hides Update and Cancel: every row ran it.
             Assert.Equal(rows, Regex.Matches(page.Html, ">Edit</a>").Count);
             Assert.DoesNotMatch("LbtnUpdate|LbtnCancle", page.Html);
+        }
+
+        [Fact]
+        public void ANodeToolTipWithQuotesIsEncodedInTheTitle()
+        {
+            string demo = Path.Combine(DemoSite.Root, "002_SELREREXWebUITreeGridDemo");
+            File.WriteAllText(Path.Combine(demo, "ToolTip.aspx"), File.ReadAllText(Path.Combine(demo, "Default.aspx"))
+                .Replace("<!DOCTYPE html>", "<script runat=\"server\">protected override void OnPreRender(EventArgs e) { base.OnPreRender(e); TreeGrid.Nodes[0].ToolTip = \"Say \\u0022hi\\u0022\"; }</script>"));
+            DemoPage page = new DemoPage("http://127.0.0.1:8080/ToolTip.aspx");
+            Assert.Contains("title=\"Say &quot;hi&quot;\"", page.Row("11"));
         }
     }
 }
