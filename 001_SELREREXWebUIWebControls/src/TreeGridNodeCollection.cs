@@ -95,8 +95,13 @@ namespace SELREREX.Web.UI.WebControls
 			}
 
 			// A node keeps a single parent, so it is detached from its former list before it is
-			// inserted here.
+			// inserted here. A node moved further down this same list lands one slot lower, as
+			// its removal shifts the later nodes up.
 			if (this.updateParent) {
+				int oldIndex = list.IndexOf(child);
+				if (oldIndex != -1 && oldIndex < index) {
+					index--;
+				}
 				if (child.Owner != null && child.Parent == null) {
 					child.Owner.Nodes.Remove(child);
 				}
