@@ -172,6 +172,7 @@ namespace SELREREX.Web.UI.WebControls
         {
             if (IsPropSet(PROP_VPADDING)) ViewState.Remove(PROP_VPADDING);
             if (IsPropSet(PROP_HPADDING)) ViewState.Remove(PROP_HPADDING);
+            if (IsPropSet(PROP_IMAGEURL)) ViewState.Remove(PROP_IMAGEURL);
             if (IsPropSet(PROP_DISPLAY)) ViewState.Remove(PROP_DISPLAY);
             if (IsPropSet(PROP_LINEHEIGHT)) ViewState.Remove(PROP_LINEHEIGHT);
             if (IsPropSet(PROP_VALIGNENUM)) ViewState.Remove(PROP_VALIGNENUM);

@@ -24,4 +24,16 @@ namespace SELREREX.Web.UI.WebControls.Tests
         }
     }
 
+    public class TreeGridNodeStyleTests
+    {
+        [Fact]
+        public void ResetClearsTheImageUrl()
+        {
+            TreeGridNodeStyle style = new TreeGridNodeStyle();
+            style.ImageUrl = "folder.gif";
+            style.Reset();
+            Assert.Equal("", style.ImageUrl);
+            Assert.True(style.IsEmpty);
+        }
+    }
 }
