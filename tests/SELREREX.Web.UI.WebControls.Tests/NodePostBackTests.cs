@@ -16,7 +16,7 @@ namespace SELREREX.Web.UI.WebControls.Tests
 
         public NodePostBackTests()
         {
-            string demo = Path.Combine(DemoSite.Root, "002_SELREREXWebUITreeGridDemo");
+            string demo = Path.Combine(DemoSite.Root, "SELREREX.Web.UI.TreeGridDemo");
             string markup = File.ReadAllText(Path.Combine(demo, "Default.aspx"));
             File.WriteAllText(Path.Combine(demo, "NoClientScript.aspx"),
                 markup.Replace("ShowLines=\"true\"", "ShowLines=\"true\" EnableClientScript=\"false\""));
@@ -84,7 +84,7 @@ namespace SELREREX.Web.UI.WebControls.Tests
         [Fact]
         public void CollapsingAnExpandedNodeRaisesTreeNodeCollapsedOnce()
         {
-            string demo = Path.Combine(DemoSite.Root, "002_SELREREXWebUITreeGridDemo");
+            string demo = Path.Combine(DemoSite.Root, "SELREREX.Web.UI.TreeGridDemo");
             File.WriteAllText(Path.Combine(demo, "CollapsedHandler.aspx"), File.ReadAllText(Path.Combine(demo, "Default.aspx"))
                 .Replace("<!DOCTYPE html>", "<script runat=\"server\">void Collapsed(object s, SELREREX.Web.UI.WebControls.TreeGridNodeEventArgs e) { LblHint.Text += \"collapsed:\" + e.Node.Value; }</script>")
                 .Replace("ShowLines=\"true\"", "ShowLines=\"true\" OnTreeNodeCollapsed=\"Collapsed\""));

@@ -40,7 +40,7 @@ namespace SELREREX.Web.UI.WebControls.Tests
         [Fact]
         public void ANodeToolTipWithQuotesIsEncodedInTheTitle()
         {
-            string demo = Path.Combine(DemoSite.Root, "002_SELREREXWebUITreeGridDemo");
+            string demo = Path.Combine(DemoSite.Root, "SELREREX.Web.UI.TreeGridDemo");
             File.WriteAllText(Path.Combine(demo, "ToolTip.aspx"), File.ReadAllText(Path.Combine(demo, "Default.aspx"))
                 .Replace("<!DOCTYPE html>", "<script runat=\"server\">protected override void OnPreRender(EventArgs e) { base.OnPreRender(e); TreeGrid.Nodes[0].ToolTip = \"Say \\u0022hi\\u0022\"; }</script>"));
             DemoPage page = new DemoPage("http://127.0.0.1:8080/ToolTip.aspx");
