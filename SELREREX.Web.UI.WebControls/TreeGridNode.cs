@@ -175,7 +175,6 @@ namespace SELREREX.Web.UI.WebControls
 
         private TreeGridNodeTypes GetTreeNodeType()
         {
-            TreeGridNodeTypes treeNodeType = TreeGridNodeTypes.Leaf;
             // A depth-0 node with children counts as a root. A childless node still counts as a
             // parent when it populates on demand, since its children are not loaded yet.
             if ((Depth == 0) && (ChildNodes.Count > 0))
@@ -184,7 +183,7 @@ namespace SELREREX.Web.UI.WebControls
             }
             if ((ChildNodes.Count <= 0) && !PopulateOnDemand)
             {
-                return treeNodeType;
+                return TreeGridNodeTypes.Leaf;
             }
             return TreeGridNodeTypes.Parent;
         }
@@ -397,7 +396,7 @@ namespace SELREREX.Web.UI.WebControls
                 object temp = ViewState["Expanded"];
                 if (temp == null)
                 {
-                    return (Boolean?)null;
+                    return null;
                 }
                 return (Boolean?)temp;
             }

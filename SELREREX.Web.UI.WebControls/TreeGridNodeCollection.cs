@@ -146,7 +146,7 @@ namespace SELREREX.Web.UI.WebControls
 		/// </summary>
 		public void RemoveAt(int index)
 		{
-			TreeGridNode node = (TreeGridNode)list[index];
+			TreeGridNode node = list[index];
 			TreeGridNode currentNode = node;
 			Stack<TreeGridNode> stack = new Stack<TreeGridNode>();
 			while (stack.Count > 0 || currentNode != null) {
@@ -297,7 +297,7 @@ namespace SELREREX.Web.UI.WebControls
 
 				if (this.index < this.list.Count - 1) {
 					this.index++;
-					this.currentElement = (TreeGridNode) this.list[this.index];
+					this.currentElement = this.list[this.index];
 					return true;
 				}
 				else {
@@ -401,7 +401,7 @@ namespace SELREREX.Web.UI.WebControls
                 int logCount = 0;
                 for (int i = 0; i < log.Count; i++)
                 {
-                    LogItem l = (LogItem)log[i];
+                    LogItem l = log[i];
                     // Entries made before tracking began are left out unless SetDirty marked them,
                     // because the page builds them again on each request.
                     if (l.Tracked)

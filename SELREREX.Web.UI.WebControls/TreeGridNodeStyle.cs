@@ -116,7 +116,6 @@ namespace SELREREX.Web.UI.WebControls
 
         protected override void FillStyleAttributes(CssStyleCollection attributes, IUrlResolutionService urlResolver)
         {
-            var vs = ViewState;
             var c = this.BackColor;
             if (!c.IsEmpty) attributes.Add(HtmlTextWriterStyle.BackgroundColor, System.Drawing.ColorTranslator.ToHtml(c));
             c = this.BorderColor;
@@ -143,7 +142,7 @@ namespace SELREREX.Web.UI.WebControls
                     this.VerticalPadding.IsEmpty ? Unit.Pixel(0) : this.VerticalPadding, this.HorizontalPadding.IsEmpty ? Unit.Pixel(0) : this.HorizontalPadding));
             // Reads view state directly because the Display getter returns Inline when unset,
             // which would always emit display:inline.
-            var o = vs[PROP_DISPLAY];
+            var o = ViewState[PROP_DISPLAY];
             if (o != null)
             {
                 var disp = (CssDisplay)o;
