@@ -269,13 +269,13 @@ namespace SELREREX.Web.UI.WebControls
                             return string.Empty;
                         }
 
-                        string[] nodeKinds = InternalValuePath.Split(new char[] { '\\' });
-                        for (int i = 0; i < nodeKinds.Length; i++)
+                        string[] values = InternalValuePath.Split(new char[] { '\\' });
+                        for (int i = 0; i < values.Length; i++)
                         {
-                            nodeKinds[i] = TreeGrid.UnEscape(nodeKinds[i]);
+                            values[i] = TreeGrid.UnEscape(values[i]);
                         }
 
-                        valuePath = String.Join(Owner.PathSeparator.ToString(), nodeKinds);
+                        valuePath = String.Join(Owner.PathSeparator.ToString(), values);
                     }
                     else
                     {
